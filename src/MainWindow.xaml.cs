@@ -40,6 +40,10 @@ namespace WelmeLia
             //init the static object of MainWindow itself
             instance = this;
 
+            //the scheduler ticks at the next whole minute, then each minute; the field is set before any tick
+            timer = new System.Threading.Timer(timerCBF, null, Timeout.Infinite, Timeout.Infinite);
+            timer.Change((60 - DateTime.Now.Second) * 1000, 60000);
+
             // The handlers are attached in the constructor so tasks added later get their
             // PropertyChanged subscriptions.
             app.rtsTasks.CollectionChanged += rtsTasks_CollectionChanged;
@@ -481,6 +485,12 @@ namespace WelmeLia
             //don't close the main window, just hide it
             e.Cancel = true;
             Hide();
+        }
+
+        private void notifyIcon_TrayMouseDoubleClick(object sender, RoutedEventArgs e)
+        {
+            //show and restore the window as a second start does
+            WinApiUtil.PostMessage(Handle, WinApiUtil.WM_SHOWWELMELIA, IntPtr.Zero, IntPtr.Zero);
         }
 
         private void Window_StateChanged(object sender, EventArgs e)
