@@ -6,8 +6,8 @@ namespace WelmeLia
 {
     /// <summary>
     /// The settings kept between starts: run at login and both task lists, with their running
-    /// state and schedules, in one XML file beside the batch files. save() is also called from
-    /// the scheduler's timer thread, so nothing here touches a UI element.
+    /// state and schedules, in one XML file beside the batch files. save() is called on each
+    /// change and on the scheduler's ticks, and touches no UI element.
     /// </summary>
     public class AppConfig
     {
@@ -30,7 +30,7 @@ namespace WelmeLia
         public void save()
         {
             App app = App.getInstance();
-            //the UI thread and the timer thread may save at once
+            //one save at a time
             lock (this)
             {
                 runAtLogin = app.runAtLogin;

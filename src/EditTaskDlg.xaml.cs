@@ -77,7 +77,8 @@ namespace WelmeLia
                 nameLbl.Visibility = Visibility.Collapsed;
                 nameTxt.Visibility = Visibility.Collapsed;
                 // The name control is hidden for RTS, but Save still requires a non-empty name and
-                // checks it for uniqueness. A fixed name is filled in so both checks can run.
+                // checks it for uniqueness. A fixed name, which no scheduled task may take, is
+                // filled in so both checks can run.
                 nameTxt.Text = "RTS";
 
                 //화면 크기를 줄이는 코드
@@ -228,10 +229,31 @@ namespace WelmeLia
 
             //-------------
             //추가한다
-            string destFolder = Path.GetFullPath(remoteFolderTxt.Text).TrimEnd(Path.DirectorySeparatorChar);
+            string destFolder;
+            try
+            {
+                destFolder = Path.GetFullPath(remoteFolderTxt.Text).TrimEnd(Path.DirectorySeparatorChar);
+            }
+            catch (Exception)
+            {
+                //a text that is no path
+                MessageBox.Show(App.getInstance().getResourceString("TXT_FOLDER_EMPTY"), App.getInstance().getResourceString("ERROR"), MessageBoxButton.OK, MessageBoxImage.Error);
+                remoteFolderTxt.Focus();
+                return;
+            }
             if (creRemoteFolderChk.IsChecked == true)
             {
-                string srcFolder = Path.GetFullPath(localFolderTxt.Text).TrimEnd(Path.DirectorySeparatorChar);
+                string srcFolder;
+                try
+                {
+                    srcFolder = Path.GetFullPath(localFolderTxt.Text).TrimEnd(Path.DirectorySeparatorChar);
+                }
+                catch (Exception)
+                {
+                    MessageBox.Show(App.getInstance().getResourceString("TXT_FOLDER_EMPTY"), App.getInstance().getResourceString("ERROR"), MessageBoxButton.OK, MessageBoxImage.Error);
+                    localFolderTxt.Focus();
+                    return;
+                }
                 // GetFileName on the trimmed path yields the last folder name, such as "Docs" from
                 // "C:\Data\Docs".
                 srcFolder = Path.GetFileName(srcFolder);
@@ -300,6 +322,14 @@ namespace WelmeLia
                 return;
             }
 
+            //a scheduled task can't take the real-time task's fixed name, nor one that can't name its batch file
+            if(taskType == 1 && (string.Compare(nameTxt.Text, "RTS", StringComparison.OrdinalIgnoreCase) == 0 || nameTxt.Text.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0))
+            {
+                MessageBox.Show(App.getInstance().getResourceString("TXT_PLS_USE_ANOTHER_NAME"), App.getInstance().getResourceString("ERROR"), MessageBoxButton.OK, MessageBoxImage.Error);
+                nameTxt.Focus();
+                return;
+            }
+
             //-------
             if(folderPairs.Count() < 1)
             {
@@ -321,7 +351,7 @@ namespace WelmeLia
                     continue;
                 }
 
-                if(app.rtsTasks[taskIndex].name.CompareTo(nameTxt.Text) == 0)
+                if(string.Compare(app.rtsTasks[taskIndex].name, nameTxt.Text, StringComparison.OrdinalIgnoreCase) == 0)
                 {
                     MessageBox.Show(App.getInstance().getResourceString("TXT_PLS_USE_ANOTHER_NAME"), App.getInstance().getResourceString("ERROR"), MessageBoxButton.OK, MessageBoxImage.Error);
                     nameTxt.Focus();
@@ -338,7 +368,7 @@ namespace WelmeLia
                     continue;
                 }
 
-                if (app.schdTasks[taskIndex].name.CompareTo(nameTxt.Text) == 0)
+                if (string.Compare(app.schdTasks[taskIndex].name, nameTxt.Text, StringComparison.OrdinalIgnoreCase) == 0)
                 {
                     MessageBox.Show(App.getInstance().getResourceString("TXT_PLS_USE_ANOTHER_NAME"), App.getInstance().getResourceString("ERROR"), MessageBoxButton.OK, MessageBoxImage.Error);
                     nameTxt.Focus();

@@ -128,6 +128,8 @@ namespace WelmeLia
                     }
                     break;
             }
+            //the batch file is written first, as a real-time task is restarted on it below
+            mod_task.writeFfsFile();
             switch (mod_task.type)
             {
                 case BackupTask.TYPE_SCHEDULED:
@@ -139,7 +141,7 @@ namespace WelmeLia
                     break;
                 default:
                     //to re-run the task later in order to make sure actual content and the resource used are in sync
-                    app.restartRTS = true;
+                    app.restartRTS = (runRtsChk.IsChecked == true);
 
                     //disable the RTS checkbox first to stop the running task
                     runRtsChk.IsChecked = false;
@@ -153,7 +155,6 @@ namespace WelmeLia
                     rtsFolderTbl.ItemsSource = app.rtsTasks[0].folderPairs;
                     break;
             }
-            mod_task.writeFfsFile();
             AppConfig.getInstance().save();
 
             return 0;
@@ -255,6 +256,12 @@ namespace WelmeLia
 
         private void timerCBF(Object state)
         {
+            //the task lists and the config are changed on the UI thread, so the tick runs there too
+            if (Dispatcher.CheckAccess() == false)
+            {
+                Dispatcher.BeginInvoke(new Action(() => timerCBF(state)));
+                return;
+            }
             DateTime now_time = DateTime.Now;
             App app = (App)Application.Current;
             for (int i=0; i<app.schdTasks.Count(); i++)
@@ -521,10 +528,11 @@ namespace WelmeLia
 
         private void schdTasks_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if (e.Action == NotifyCollectionChangedAction.Add)
+            // A modified task replaces its item and comes with a new schedule, which needs the
+            // handler too.
+            if (e.Action == NotifyCollectionChangedAction.Add || e.Action == NotifyCollectionChangedAction.Replace)
             {
-                App app = (App)Application.Current;
-                BackupTask task = app.schdTasks[app.schdTasks.Count() - 1];
+                BackupTask task = (BackupTask)e.NewItems[0];
                 // A scheduled task without a schedule gets no handler, so toggling it never resets
                 // lastTimeRun.
                 if (task.schedule != null)
@@ -600,6 +608,10 @@ namespace WelmeLia
         private void rtsTaskTbl_runningChecked(object sender, RoutedEventArgs e)
         {
             //ensure that the running property only affects the clicked item
+            if (rtsTaskTbl.SelectedIndex < 0)
+            {
+                return;
+            }
             App app = (App)Application.Current;
             BackupTask task = app.rtsTasks[rtsTaskTbl.SelectedIndex];
             if (task.running)//stop
@@ -780,7 +792,8 @@ namespace WelmeLia
                     if (task != null)
                     {
                         stopTask(task);
-                        task.running = false;
+                        //stopTask checks the box again when it restarts a modified task
+                        task.running = (runRtsChk.IsChecked == true);
                         lastTimeClickRunRtsChk = time_stamp;
                         AppConfig.getInstance().save();
                         return;
