@@ -31,7 +31,7 @@ namespace WelmeLia
 
             App app = (App)System.Windows.Application.Current;
 
-            taskType = 0;
+            taskType = BackupTask.TYPE_REALTIME;
             // -1 marks add mode. Any other value is the index of the edited task in the list that
             // matches taskType.
             modTaskIndex = -1;
@@ -54,7 +54,7 @@ namespace WelmeLia
         {
             // The hour, minute and option lists are filled only for scheduled tasks. Checking the
             // interval radio button fills the option list through its handler.
-            if (taskType == 1)
+            if (taskType == BackupTask.TYPE_SCHEDULED)
             {
                 //schd 기본 설정
                 schdIntervalRdo.IsChecked = true;
@@ -126,11 +126,11 @@ namespace WelmeLia
                 {
                     switch (modTask.schedule.type)
                     {
-                        case 1:
+                        case BackupTaskSchedule.TYPE_WEEK:
                             schdWeekRdo.IsChecked = true;
                             break;
 
-                        case 2:
+                        case BackupTaskSchedule.TYPE_MONTH:
                             schdMonthRdo.IsChecked = true;
                             break;
 
@@ -323,7 +323,7 @@ namespace WelmeLia
             }
 
             //a scheduled task can't take the real-time task's fixed name, nor one that can't name its batch file
-            if(taskType == 1 && (string.Compare(nameTxt.Text, "RTS", StringComparison.OrdinalIgnoreCase) == 0 || nameTxt.Text.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0))
+            if(taskType == BackupTask.TYPE_SCHEDULED && (string.Compare(nameTxt.Text, "RTS", StringComparison.OrdinalIgnoreCase) == 0 || nameTxt.Text.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0))
             {
                 MessageBox.Show(App.getInstance().getResourceString("TXT_PLS_USE_ANOTHER_NAME"), App.getInstance().getResourceString("ERROR"), MessageBoxButton.OK, MessageBoxImage.Error);
                 nameTxt.Focus();
@@ -346,7 +346,7 @@ namespace WelmeLia
             for(int taskIndex = 0; taskIndex < app.rtsTasks.Count(); taskIndex++)
             {
                 //자신이 수정하는 녀석은 제외한다(이름을 수정 안했을 수 있으니까)
-                if(taskType == 0 && taskIndex == modTaskIndex)
+                if(taskType == BackupTask.TYPE_REALTIME && taskIndex == modTaskIndex)
                 {
                     continue;
                 }
@@ -363,7 +363,7 @@ namespace WelmeLia
             for (int taskIndex = 0; taskIndex < app.schdTasks.Count(); taskIndex++)
             {
                 //자신이 수정하는 녀석은 제외한다(이름을 수정 안했을 수 있으니까)
-                if (taskType == 1 && taskIndex == modTaskIndex)
+                if (taskType == BackupTask.TYPE_SCHEDULED && taskIndex == modTaskIndex)
                 {
                     continue;
                 }
@@ -405,25 +405,25 @@ namespace WelmeLia
             //---------------------------
             switch (taskType)
             {
-                case 1:
+                case BackupTask.TYPE_SCHEDULED:
                     // A new schedule object is built on every save, so no values from the previous
                     // schedule carry over.
                     saveTask.schedule = new BackupTaskSchedule();
 
                     //type
-                    int type = 0;
+                    int type = BackupTaskSchedule.TYPE_MINUTE;
                     // If no radio button is checked, the type stays 0, meaning interval.
                     if (schdIntervalRdo.IsChecked == true)
                     {
-                        type = 0;
+                        type = BackupTaskSchedule.TYPE_MINUTE;
                     }
                     else if (schdWeekRdo.IsChecked == true)
                     {
-                        type = 1;
+                        type = BackupTaskSchedule.TYPE_WEEK;
                     }
                     else if (schdMonthRdo.IsChecked == true)
                     {
-                        type = 2;
+                        type = BackupTaskSchedule.TYPE_MONTH;
                     }
 
                     saveTask.schedule.type = type;
