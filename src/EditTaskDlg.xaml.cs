@@ -29,8 +29,6 @@ namespace WelmeLia
         {
             InitializeComponent();
 
-            App app = (App)System.Windows.Application.Current;
-
             taskType = BackupTask.TYPE_REALTIME;
             // -1 marks add mode. Any other value is the index of the edited task in the list that
             // matches taskType.
@@ -435,7 +433,7 @@ namespace WelmeLia
                     // interval step, weekday from Sunday = 0, or day of month minus one.
                     saveTask.schedule.optionIndex = schdOptionCombo.SelectedIndex;
                     // IsChecked is nullable, so only an explicit true enables the schedule.
-                    saveTask.schedule.enabled = (schdEnabledChk.IsChecked == true) ? true : false;
+                    saveTask.schedule.enabled = (schdEnabledChk.IsChecked == true);
 
                     break;
 
