@@ -394,11 +394,11 @@ namespace WelmeLia
                 WinApiUtil.ShowWindow(new WindowInteropHelper(app.mainWindow).Handle, SW_RESTORE);
 
                 //toggle the topmost flag in order to bring the main window to the front
-                bool old_handle = app.mainWindow.Topmost;
+                bool old_topmost = app.mainWindow.Topmost;
                 // Setting Topmost on and then back to its old value brings the window in front of
                 // other windows without leaving it pinned on top.
                 app.mainWindow.Topmost = true;
-                app.mainWindow.Topmost = old_handle;
+                app.mainWindow.Topmost = old_topmost;
             }
             return IntPtr.Zero;
         }
